@@ -1,6 +1,6 @@
 using System;
 
-using TALVITOR.Communication;
+using CL.Communication.Link;
 using TALVITOR.Utilities;
 
 namespace TALVITOR.Protocols
@@ -22,7 +22,7 @@ namespace TALVITOR.Protocols
         /// <summary>
         /// Returns the direction of the Protocol communication channel.
         /// </summary>
-        public Link.Direction LinkDirection
+        public Direction LinkDirection
         {
             get
             {
@@ -72,7 +72,7 @@ namespace TALVITOR.Protocols
         {
             var packet = cmd.Pack();
 
-            Utilities.Utilities.Assert.IsTrue(packet.Length <= _link.BufferOutSize,
+            Utilities.Assert.IsTrue(packet.Length <= _link.BufferOutSize,
                 "UsbHidGenericProtocol payload buffer is too big. {0}", packet.Length);
 
             _link.Write(packet, 0, packet.Length);
@@ -103,7 +103,7 @@ namespace TALVITOR.Protocols
             cmd.Unpack(buffIn);
 
             // Check if ack OK
-            Utilities.Utilities.Assert.IsTrue(cmd.Ack == GenericCommand.ACK, "Nack detected [{0}]", cmd.ToString());
+            Utilities.Assert.IsTrue(cmd.Ack == GenericCommand.ACK, "Nack detected [{0}]", cmd.ToString());
 
             return cmd;
         }
@@ -143,7 +143,7 @@ namespace TALVITOR.Protocols
         {
             var packet = cmd.Pack();
 
-            Utilities.Utilities.Assert.IsTrue(packet.Length <= _link.BufferOutSize,
+            Utilities.Assert.IsTrue(packet.Length <= _link.BufferOutSize,
                 "UsbHidGenericProtocol payload buffer is too big. {0}", packet.Length);
 
             // Add report
@@ -190,15 +190,15 @@ namespace TALVITOR.Protocols
                 cmd.Unpack(bufferIn);
 
                 // Check if ack OK
-                Utilities.Utilities.Assert.IsTrue<NackDetected>(cmd.Ack == GenericCommand.ACK,
+                Utilities.Assert.IsTrue<NackDetected>(cmd.Ack == GenericCommand.ACK,
                     "Nack detected [{0}]", cmd.ToString());
             } while (cmd.Tag != _lastTagSent && tries < 1);
 
             // Check Tag.
-            Utilities.Utilities.Assert.IsTrue(cmd.Tag == _lastTagSent, "Invalid tag [{0} vs {1}, {2}]", _lastTagSent, cmd.Tag, cmd.ToString());
+            Utilities.Assert.IsTrue(cmd.Tag == _lastTagSent, "Invalid tag [{0} vs {1}, {2}]", _lastTagSent, cmd.Tag, cmd.ToString());
 
             // Check command.
-            Utilities.Utilities.Assert.IsTrue(cmd.Command == command, "Invalid command [{0} vs {1}, {2}]", command, cmd.Command, cmd.ToString());
+            Utilities.Assert.IsTrue(cmd.Command == command, "Invalid command [{0} vs {1}, {2}]", command, cmd.Command, cmd.ToString());
 
             return cmd;
         }

@@ -206,7 +206,7 @@ namespace TALVITOR.Protocols
                 Command = (byte)Commands.SetDeviceName;
 
                 // Assert name len
-                Utilities.Utilities.Assert.IsTrue(!String.IsNullOrEmpty(name) && !(name.Length > MAX_LENGTH),
+                Utilities.Assert.IsTrue(!String.IsNullOrEmpty(name) && !(name.Length > MAX_LENGTH),
                     "The requested name is invalid or too long.");
 
                 // Prepare command payload
@@ -298,7 +298,7 @@ namespace TALVITOR.Protocols
 
                 Byte[] serialBytes = Encoding.Unicode.GetBytes(serial);
 
-                Utilities.Utilities.Assert.IsTrue(serialBytes.Length == _serialLen, "Invalid serial number");
+                Utilities.Assert.IsTrue(serialBytes.Length == _serialLen, "Invalid serial number");
 
                 Payload = new byte[_magic.Length + serialBytes.Length];
                 Array.Copy(_magic, Payload, _magic.Length);

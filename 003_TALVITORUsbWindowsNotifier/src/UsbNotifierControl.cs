@@ -64,7 +64,7 @@ namespace TALVITOR.UsbWindowsNotifier
                 Marshal.PtrToStructure(devBroadcastDeviceInterfaceBuffer, devBroadcastDeviceInterface);
 
                 // Assertion that the notification has been registered.
-                TALVITOR.Utilities.Utilities.Assert.IsTrue(_notificationHandle != IntPtr.Zero, "Unable to register the device for notifications");
+                TALVITOR.Utilities.Assert.IsTrue(_notificationHandle != IntPtr.Zero, "Unable to register the device for notifications");
             }
             catch (Exception e)
             {
@@ -187,7 +187,7 @@ namespace TALVITOR.UsbWindowsNotifier
         /// </summary>
         private IntPtr _notificationHandle;
 
-        private Usb.UsbDevice _dev;
+        private CL.Usb.UsbDevice _dev;
 
         #endregion
     }

@@ -12,7 +12,7 @@ using TALVITOR.Utilities;
 using JalreRia;
 using JalreRia.Internal;
 using CL.Usb;
-using JalreRia.Internal.IxdeVexCommands;
+using static JalreRia.Internal.IxdeVexCommands;
 using TALVITOR.UsbWindowsNotifier;
 
 #endregion
@@ -128,9 +128,9 @@ namespace ixdeVex
             _usbNotifier.OnUsbDeviceDisconnected += __usbNotifier_OnUsbDeviceDisconnected;
 
             _modifiersActives.Add("None", KeyModifier.None);
-            _modifiersActives.Add("CTRL", KeyModifier.Ctrl);
-            _modifiersActives.Add("ALT", KeyModifier.Alt);
-            _modifiersActives.Add("CTRL+ALT", KeyModifier.AltCtrl);
+            _modifiersActives.Add("CTRL", KeyModifier.LeftControl);
+            _modifiersActives.Add("ALT", KeyModifier.LeftAlt);
+            _modifiersActives.Add("CTRL+ALT", KeyModifier.LeftControl | KeyModifier.LeftAlt);
 
             _keysDataGrid.DefaultCellStyle.SelectionBackColor = COLOR_RENNOVO;
 
@@ -138,9 +138,9 @@ namespace ixdeVex
             DataTable models = new DataTable();
             models.Columns.Add(new DataColumn("Value", typeof(string)));
 
-            models.Rows.Add(PressMode.Hold.ToString());
-            models.Rows.Add(PressMode.Press.ToString());
-            models.Rows.Add(PressMode.Toggle.ToString());
+            models.Rows.Add(PressMode.onUp.ToString());
+            models.Rows.Add(PressMode.onDown.ToString());
+            models.Rows.Add(PressMode.Continuous.ToString());
 
             columnMode.DataSource = models;
             columnMode.ValueMember = "Value";
@@ -209,7 +209,7 @@ namespace ixdeVex
             using (d)
             {
                 d.Open();
-                return (d.Direction == CL.Communication.Link.Direction.BiDirectional);
+                return (d.Direction == global::CL.Communication.Link.Direction.BiDirectional);
             }
         }
 
@@ -315,14 +315,14 @@ namespace ixdeVex
             if (input == UserInputsAccess.Enabled)                                      
                 globalChange = true;
 
-            PriceSegment dType = PriceSegment.COST_OPTIMIZED;
+            PriceSegment dType = PriceSegment.Economy;
             if (IsInterfaceOpenAndConfigured) dType = _devInterface.Config.PriceSegment;
 
-            if (dType == PriceSegment.BUSINESS)
+            if (dType == PriceSegment.Business)
             {
                 showBenchTab = (input != UserInputsAccess.DeviceRemoved);
             }
-            else if (dType == PriceSegment.FIRST_CLASS)
+            else if (dType == PriceSegment.First)
             {
                 showBenchTab = (input != UserInputsAccess.DeviceRemoved);
                 settingsAccess = (input != UserInputsAccess.DeviceRemoved);
@@ -439,8 +439,8 @@ namespace ixdeVex
                 // parses to the Keys member with that number rather than to the digit key.
                 k |= (Keys)Enum.Parse(typeof(Keys), ((char)key.Key).ToString(), true);
 
-                if (key.Modifier.HasFlag(KeyModifier.Alt)) k |= Keys.Alt;
-                if (key.Modifier.HasFlag(KeyModifier.Ctrl)) k |= Keys.Control;
+                if (key.Modifier.HasFlag(KeyModifier.LeftAlt)) k |= Keys.Alt;
+                if (key.Modifier.HasFlag(KeyModifier.LeftControl)) k |= Keys.Control;
             }
             catch
             {
