@@ -25,7 +25,9 @@ namespace Rrb.Tests
         }
 
         public string PathOf(string serial) { return Path.Combine(Folder, serial); }
-        public void Plug(string serial) { File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "devices", serial), PathOf(serial)); }
+        public static string Sample(string serial) { return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "devices", serial)); }
+        public void Plug(string serial) { Plug(serial, Sample(serial)); }
+        public void Plug(string serial, string flash) { File.WriteAllText(PathOf(serial), flash); }
         public void Unplug(string serial) { File.Delete(PathOf(serial)); }
         public string Flash(string serial) { return File.ReadAllText(PathOf(serial)); }
 
@@ -44,6 +46,12 @@ namespace Rrb.Tests
     {
         public ixdeVex.ixdeVex Form;
         readonly Thread _ui;
+
+        static App()
+        {
+            // The program's user settings go to a folder of this test run's own.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "rrb-settings-" + Guid.NewGuid().ToString("N")));
+        }
 
         public App(string lastSerial = "")
         {
@@ -77,7 +85,7 @@ namespace Rrb.Tests
             return Do(() => typeof(ixdeVex.ixdeVex).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, args));
         }
 
-        public void Click(string name) { Do(() => Control<dynamic>(name).PerformClick()); }
+        public void Click(string name) { Do((Action)(() => Control<dynamic>(name).PerformClick())); }
         public string Status { get { return Do(() => Control<ToolStripStatusLabel>("_statusLabel").Text); } }
         public string[] Log { get { return Do(() => Control<ListBox>("_benchLog").Items.Cast<object>().Select(o => o.ToString()).ToArray()); } }
         public string[] Tabs { get { return Do(() => Control<TabControl>("_tabControl").TabPages.Cast<TabPage>().Select(t => t.Text).ToArray()); } }
@@ -105,22 +113,33 @@ namespace Rrb.Tests
         }
 
         /// <summary>
-        /// Waits for what the window shows to come true, asking on its UI thread.
+        /// Waits for what the window shows to come true, asking on its UI thread; unless busy is
+        /// allowed, also for the window's wait cursor to go, since the program's handlers let
+        /// other messages in while they run.
         /// </summary>
-        public void WaitFor(Func<bool> condition, string what, int ms = 10000)
+        public void WaitFor(Func<bool> condition, string what, bool busy = false, int ms = 10000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
-            while (!Do(condition))
+            while (!Do(() => (busy || Form.Cursor != Cursors.WaitCursor) && condition()))
             {
                 Assert(DateTime.Now < end, "timed out waiting for: " + what);
                 Thread.Sleep(50);
             }
         }
 
+        /// <summary>
+        /// True once the window has closed.
+        /// </summary>
+        public bool Ended()
+        {
+            for (int i = 0; i < 100 && !Form.IsDisposed; i++) Thread.Sleep(50);
+            return Form.IsDisposed;
+        }
+
         public void Dispose()
         {
             if (!Form.IsDisposed) Do(() => Form.Close());
-            _ui.Join(5000);
+            Ended();
         }
     }
 }

@@ -126,7 +126,7 @@ namespace CL.Usb
                         answer = _keys;
                         break;
                     case 0x0c: // ArmBenchmarkTrigger: input id, trigger id
-                        ack = TypeKey(payload[0]);
+                        TypeKey(payload[0]);
                         break;
                     case 15: // ExtTriggerSet: key, mode
                         _triggerKey = payload[0];
@@ -182,14 +182,14 @@ namespace CL.Usb
 
         /// <summary>
         /// Types the character of the key mapped to that input into the program's open form, as
-        /// the device's keyboard interface would. False when no key is mapped to the input.
+        /// the device's keyboard interface would; with no key mapped to the input, nothing comes.
         /// </summary>
-        bool TypeKey(byte input)
+        void TypeKey(byte input)
         {
             int slot = Enumerable.Range(0, _keys.Length / 4).Where(s => _keys[s * 4] == input && input != 0xFF)
                 .DefaultIfEmpty(-1).First();
             if (slot < 0 || Application.OpenForms.Count == 0)
-                return false;
+                return;
 
             Form form = Application.OpenForms[0];
             var key = (Keys)char.ToUpper((char)_keys[slot * 4 + 1]);
@@ -198,7 +198,6 @@ namespace CL.Usb
                 var m = Message.Create(form.Handle, 0x0100 /* WM_KEYDOWN */, (IntPtr)(int)key, IntPtr.Zero);
                 form.PreProcessMessage(ref m);
             }));
-            return true;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace CL.Usb.WindowsNativeImpl
         /// <summary>
         /// Delivers WM_DEVICECHANGE to the window's WndProc on its UI thread, with an LParam that
         /// holds a device interface broadcast naming the device's path. A removed device's
-        /// handles fail from that moment on.
+        /// handles fail once the window has been told.
         /// </summary>
         static void Send(Control window, int eventType, string path)
         {
@@ -98,8 +98,6 @@ namespace CL.Usb.WindowsNativeImpl
             MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
             window.BeginInvoke((Action)(() =>
             {
-                if (eventType == DBT_DEVICEREMOVECOMPLETE)
-                    EmulatedDevice.Unplug(path);
                 IntPtr lParam = Marshal.AllocHGlobal(Marshal.SizeOf(broadcast));
                 try
                 {
@@ -109,6 +107,8 @@ namespace CL.Usb.WindowsNativeImpl
                 }
                 finally
                 {
+                    if (eventType == DBT_DEVICEREMOVECOMPLETE)
+                        EmulatedDevice.Unplug(path);
                     Marshal.FreeHGlobal(lParam);
                 }
             }));
