@@ -192,6 +192,7 @@ namespace TALVITOR.Protocols
                 // Check if ack OK
                 Utilities.Assert.IsTrue<NackDetected>(cmd.Ack == GenericCommand.ACK,
                     "Nack detected [{0}]", cmd.ToString());
+                tries++;
             } while (cmd.Tag != _lastTagSent && tries < 1);
 
             // Check Tag.

@@ -266,9 +266,7 @@ namespace TALVITOR.Utilities
         {
             SvnTarget svnSource = createSvnTarget(source);
 
-            // The message formats svnSource, which is always null when this fails, so the source
-            // string is not shown.
-            Assert.IsTrue(svnSource != null, "SVN: Unable to create SVN args {0}", svnSource);
+            Assert.IsTrue(svnSource != null, "SVN: Unable to create SVN args {0}", source);
 
             bool result = _svnClient.GetInfo(svnSource, out args);
             Assert.IsTrue(result, "SVN: Unable to access the SVN Repository {0}", svnSource);
@@ -335,7 +333,7 @@ namespace TALVITOR.Utilities
         {
             SvnUriTarget svnSource = createSvnUriTarget(source);
 
-            Assert.IsTrue(svnSource != null, "SVN: Unable to create SVN args {0}", svnSource);
+            Assert.IsTrue(svnSource != null, "SVN: Unable to create SVN args {0}", source);
 
             // Creates the working copy at destination at the source's HEAD revision.
             bool result = _svnClient.CheckOut(svnSource, destination);

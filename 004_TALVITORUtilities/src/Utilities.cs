@@ -72,9 +72,7 @@ namespace TALVITOR.Utilities
             StringBuilder str = new StringBuilder();
             char chr = "0".ToCharArray()[0];
 
-            // length acts as an end index, not a count, so a nonzero offset converts length minus
-            // offset bytes.
-            for (int i = offset; i < length; i++)
+            for (int i = offset; i < offset + length; i++)
             {
                 byte b = bArray[i];
                 // {0:X} gives one digit for values below 0x10, so it is padded with zeros. For

@@ -89,7 +89,7 @@ namespace CL.Usb
 
         /// <summary>
         /// Runs one command frame (command, length, ack, tag, payload) and returns the answer
-        /// frame: the command and tag echoed, ACK or NACK, and the answer's payload.
+        /// frame: the command and tag echoed, ACK or NACK, and the answer's payload; null for none.
         /// </summary>
         public byte[] Execute(byte[] frame)
         {
@@ -105,9 +105,9 @@ namespace CL.Usb
                     case 0x00: // GetVersion: major, minor, revision little-endian
                         answer = new byte[] { (byte)_version[0], (byte)_version[1], (byte)_version[2], (byte)(_version[2] >> 8) };
                         break;
-                    case 0x05: // Reset
+                    case 0x05: // Reset: the device restarts from its flash, with no answer
                         LoadFlash();
-                        break;
+                        return null;
                     case 0x07: // SetKey: the key's slot is its id
                         ack = payload[0] < _config[KEY_COUNT];
                         if (ack) Array.Copy(payload, 0, _keys, payload[0] * 4, 4);

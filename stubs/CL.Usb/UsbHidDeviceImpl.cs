@@ -83,6 +83,8 @@ namespace CL.Usb.WindowsNativeImpl
             byte[] frame = new byte[count - 1];
             Array.Copy(buffer, offset + 1, frame, 0, frame.Length);
             byte[] answer = EmulatedDevice.At(DevicePath).Execute(frame);
+            if (answer == null)
+                return;
 
             byte[] report = new byte[REPORT_SIZE];
             Array.Copy(answer, 0, report, 1, answer.Length);
