@@ -223,6 +223,21 @@ namespace Rrb.Tests
         }
 
         [Fact]
+        public void ButtonSimulationEndsWhenTheWindowLosesFocus()
+        {
+            using (var bus = new Bus(Bus.First))
+            using (var app = OpenFirst(bus))
+            {
+                app.Do(() => app.Control<NumericUpDown>("_benchmarkRepetitions").Value = 9999);
+                RunBenchmark(app, "_buttonSymButton", log => log.Length > 0, true);
+                app.Do(() => typeof(Form).GetMethod("OnDeactivate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, new object[] { EventArgs.Empty }));
+                app.WaitFor(() => Ended(app.Log), "the benchmark's end");
+
+                Assert.Contains("Benchmark failed: FocusLost.", app.Log);
+            }
+        }
+
+        [Fact]
         public void ButtonSimulationWithNoKeyOnTheInputTimesOut()
         {
             // Input 1 has no key, so nothing comes back, as with the loop cable unplugged.
