@@ -299,8 +299,8 @@ namespace ixdeVex
         };
         /// <summary>
         /// Sets which tabs are shown and which controls are enabled. The tabs depend on the
-        /// device's price segment, COST_OPTIMIZED when no configured device is open: BUSINESS adds
-        /// the Benchmark tab and FIRST_CLASS adds Benchmark and Sensor, unless the device was
+        /// device's price segment, Economy when no configured device is open: Business adds
+        /// the Benchmark tab and First adds Benchmark and Sensor, unless the device was
         /// removed.
         /// </summary>
         private void UpdateUserInputsStatus(UserInputsAccess input)
