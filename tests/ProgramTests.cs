@@ -172,6 +172,18 @@ namespace Rrb.Tests
             app.WaitFor(() => done(app.Log), "the benchmark's end", busy);
         }
 
+        /// <summary>
+        /// Starts the longest run, interrupts it once it has started, and returns the log at its end.
+        /// </summary>
+        static string[] InterruptLongRun(App app, string button, Action interrupt)
+        {
+            app.Do(() => app.Control<NumericUpDown>("_benchmarkRepetitions").Value = 9999);
+            RunBenchmark(app, button, log => log.Length > 0, true);
+            app.Do(interrupt);
+            app.WaitFor(() => Ended(app.Log), "the benchmark's end");
+            return app.Log;
+        }
+
         static bool Ended(string[] log)
         {
             return log.Any(l => l.StartsWith("Average") || l.StartsWith("Benchmark failed") || l.StartsWith("Invalid log"));
@@ -199,13 +211,9 @@ namespace Rrb.Tests
             using (var bus = new Bus(Bus.First))
             using (var app = OpenFirst(bus))
             {
-                app.Do(() => app.Control<NumericUpDown>("_benchmarkRepetitions").Value = 9999);
-                RunBenchmark(app, "_pingButton", log => log.Length > 0, true);
-                app.Do(() => typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(app.Control<Button>("_benchmarkAbortButton"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) }));
-                app.WaitFor(() => Ended(app.Log), "the benchmark's end");
-
-                Assert.Contains("Benchmark failed: Aborted.", app.Log);
+                Assert.Contains("Benchmark failed: Aborted.", InterruptLongRun(app, "_pingButton", () =>
+                    typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(app.Control<Button>("_benchmarkAbortButton"), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) })));
             }
         }
 
@@ -228,12 +236,8 @@ namespace Rrb.Tests
             using (var bus = new Bus(Bus.First))
             using (var app = OpenFirst(bus))
             {
-                app.Do(() => app.Control<NumericUpDown>("_benchmarkRepetitions").Value = 9999);
-                RunBenchmark(app, "_buttonSymButton", log => log.Length > 0, true);
-                app.Do(() => typeof(Form).GetMethod("OnDeactivate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, new object[] { EventArgs.Empty }));
-                app.WaitFor(() => Ended(app.Log), "the benchmark's end");
-
-                Assert.Contains("Benchmark failed: FocusLost.", app.Log);
+                Assert.Contains("Benchmark failed: FocusLost.", InterruptLongRun(app, "_buttonSymButton", () =>
+                    typeof(Form).GetMethod("OnDeactivate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, new object[] { EventArgs.Empty })));
             }
         }
 
