@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -120,7 +121,7 @@ namespace Rrb.Tests
         }
 
         [Fact]
-        public void StoreWithAnEmptyNameStoresNothing()
+        public void StoreWithAnEmptyNameOrCharacterStoresNothing()
         {
             using (var bus = new Bus(Bus.First))
             using (var app = OpenFirst(bus))
@@ -129,6 +130,14 @@ namespace Rrb.Tests
                 app.Click("_storeButton");
 
                 Assert.Equal("Invalid name.", app.Status);
+                Assert.Equal(Bus.Sample(Bus.First), bus.Flash(Bus.First));
+
+                // What a cell cleared by hand holds on Windows.
+                app.Do(() => app.Grid.Rows[0].Cells["_colKey"].Value = DBNull.Value);
+                app.Click("_storeButton");
+
+                Assert.Equal("Invalid key configuration.", app.Status);
+                Assert.Equal(Cursors.Arrow, app.Do(() => app.Form.Cursor));
                 Assert.Equal(Bus.Sample(Bus.First), bus.Flash(Bus.First));
             }
         }
@@ -259,36 +268,45 @@ namespace Rrb.Tests
         [Fact]
         public void SaveToFileWritesTheTimingsInTheFormatOfTheExtension()
         {
-            using (var bus = new Bus(Bus.First))
-            using (var app = OpenFirst(bus))
+            // A system culture with a decimal comma, which the benchmark's thread takes.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                app.Do(() => app.Control<CheckBox>("_benchmarkLogToFile").Checked = true);
-                foreach (var ext in new[] { ".csv", ".m", ".txt" })
+                using (var bus = new Bus(Bus.First))
+                using (var app = OpenFirst(bus))
                 {
-                    string file = Path.Combine(bus.Folder, "..", Path.GetFileName(bus.Folder) + ext);
-                    app.Call("SetBenchmarkLocation", file);
-                    app.Click("button2");
-                    RunBenchmark(app, "_pingButton", log => log.Contains("Done!") || log.Any(l => l.StartsWith("Invalid log")));
+                    app.Do(() => app.Control<CheckBox>("_benchmarkLogToFile").Checked = true);
+                    foreach (var ext in new[] { ".csv", ".m", ".txt" })
+                    {
+                        string file = Path.Combine(bus.Folder, "..", Path.GetFileName(bus.Folder) + ext);
+                        app.Call("SetBenchmarkLocation", file);
+                        app.Click("button2");
+                        RunBenchmark(app, "_pingButton", log => log.Contains("Done!") || log.Any(l => l.StartsWith("Invalid log")));
 
-                    if (ext == ".txt")
-                    {
-                        Assert.Contains("Invalid log file name or file access denied.", app.Log);
-                        continue;
-                    }
-                    string[] lines = File.ReadAllLines(file);
-                    File.Delete(file);
-                    if (ext == ".csv")
-                    {
-                        Assert.Equal("Ping response time (ms)", lines[0]);
-                        Assert.Equal(10, lines.Skip(1).Count(l => double.TryParse(l, out _)));
-                    }
-                    else
-                    {
-                        Assert.Equal(new[] { "%Ping response time (ms)", "rrb = [ " }, lines.Take(2));
-                        Assert.Equal(10, lines.Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\d+[.,]\d{3}, $")));
-                        Assert.Equal("]; ", lines.Last());
+                        if (ext == ".txt")
+                        {
+                            Assert.Contains("Invalid log file name or file access denied.", app.Log);
+                            continue;
+                        }
+                        string[] lines = File.ReadAllLines(file);
+                        File.Delete(file);
+                        if (ext == ".csv")
+                        {
+                            Assert.Equal("Ping response time (ms)", lines[0]);
+                            Assert.Equal(10, lines.Skip(1).Count(l => double.TryParse(l, NumberStyles.Float, CultureInfo.InvariantCulture, out _)));
+                        }
+                        else
+                        {
+                            Assert.Equal(new[] { "%Ping response time (ms)", "rrb = [ " }, lines.Take(2));
+                            Assert.Equal(10, lines.Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^\d+\.\d{3}, $")));
+                            Assert.Equal("]; ", lines.Last());
+                        }
                     }
                 }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using TALVITOR.Utilities;
@@ -134,9 +135,9 @@ namespace ixdeVex
 
 		public override void WriteValue( double item )
 		{
-			// Writes with the current culture, so the decimal separator may be a comma inside a
-			// CSV file.
-			_writer.WriteLine( "{0}", item );
+			// Writes with the invariant culture, so the decimal separator is a point and never
+			// splits the value into two CSV columns.
+			_writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0}", item ) );
 		}
 	}
 
@@ -168,7 +169,7 @@ namespace ixdeVex
 				// argument is ignored since the format has no placeholder.
 				_writer.WriteLine( "rrb = [ ", item ); 
 			}
-			_writer.WriteLine( "{0:0.000}, ", item );
+			_writer.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0:0.000}, ", item ) );
 		}
 
 		public override void Close()

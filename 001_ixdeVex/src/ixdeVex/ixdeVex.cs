@@ -222,11 +222,12 @@ namespace ixdeVex
                 _devInterface = null;
 
                 // When a benchmark is running, its status is set to DeviceDisconnected so the
-                // worker loop ends, and the termination handler runs here with logging off.
+                // worker loop ends; a worker still busy after a second is aborted, and the
+                // termination handler runs here with logging off.
                 if (_benchmarkStatus != BenchmarkStatus.Idle)
                 {
                     _benchmarkStatus = BenchmarkStatus.DeviceDisconnected;
-                    if (_benchmarkThread.Join(1000)) _benchmarkThread.Abort();
+                    if (!_benchmarkThread.Join(1000)) _benchmarkThread.Abort();
 
                     OnBenchmarkTerminated(false, BenchmarkType.Ping);
                 }
@@ -397,7 +398,8 @@ namespace ixdeVex
         /// <summary>
         /// Builds one SetKey for each grid row. Each row needs an id byte, a non-empty Character
         /// cell whose first char fits in a byte, a modifier name present in _modifiersActives and a
-        /// PressMode name; any other value throws here, before anything is sent to the device.
+        /// PressMode name; any other value throws here, and StoreConfiguration reports it before
+        /// anything is sent to the device.
         /// </summary>
         List<SetKey> BuildCurrentKeyConfiguration()
         {
@@ -426,8 +428,8 @@ namespace ixdeVex
 
         /// <summary>
         /// Turns a stored key byte and modifier into a Keys value by parsing the character as a
-        /// Keys name, ignoring case. A character with no matching Keys name leaves only Keys.None,
-        /// so no key press can match it.
+        /// Keys name, ignoring case; a digit is read as its D0..D9 key. A character with no
+        /// matching Keys name leaves only Keys.None, so no key press can match it.
         /// </summary>
         private static Keys GetPcKeyRapresentation(SetKey key)
         {
@@ -435,9 +437,11 @@ namespace ixdeVex
 
             try
             {
-                // Enum.Parse also accepts digit strings as numeric values, so a digit character
-                // parses to the Keys member with that number rather than to the digit key.
-                k |= (Keys)Enum.Parse(typeof(Keys), ((char)key.Key).ToString(), true);
+                // Enum.Parse reads a digit string as a numeric value, so a digit gets the "D" of
+                // its Keys name first.
+                string name = ((char)key.Key).ToString();
+                if (char.IsDigit(name, 0)) name = "D" + name;
+                k |= (Keys)Enum.Parse(typeof(Keys), name, true);
 
                 if (key.Modifier.HasFlag(KeyModifier.LeftAlt)) k |= Keys.Alt;
                 if (key.Modifier.HasFlag(KeyModifier.LeftControl)) k |= Keys.Control;
@@ -474,7 +478,17 @@ namespace ixdeVex
             // The three steps run in order and each stops the later ones on failure: keys first,
             // then name and LED with the store call, then a reload so the grid shows what the
             // device now holds.
-            bool result = StoreKeyConfigurationToDevice(BuildCurrentKeyConfiguration());
+            List<SetKey> keys = null;
+            try
+            {
+                keys = BuildCurrentKeyConfiguration();
+            }
+            catch (Exception)
+            {
+                UpdateFormStatus("Invalid key configuration.", COLOR_ERROR);
+            }
+
+            bool result = keys != null && StoreKeyConfigurationToDevice(keys);
             result = result && StoreConfigurationParameters(_setName.Text.Trim(), _readyLedCb.Checked);
             // The grid is reloaded only when both writes succeeded, so after a failure the grid
             // still shows the user's edits.
@@ -778,8 +792,8 @@ namespace ixdeVex
 
         private void __OnMenuClick_About(object sender, EventArgs e)
         {
-            AboutBox f = new AboutBox();
-            f.ShowDialog();
+            using (AboutBox f = new AboutBox())
+                f.ShowDialog();
         }
 
         void __OnMenuClick_Close(object sender, EventArgs e)
