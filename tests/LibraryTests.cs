@@ -239,7 +239,7 @@ namespace Rrb.Tests
         public void HexHelpersConvertBothWays()
         {
             byte[] bytes = { 0x01, 0x0A, 0xFF, 0x30 };
-            Assert.Equal("0AFF", Utilities.ByteArrayToHexString(bytes, 1, 2, ""));
+            Assert.Equal("0AFF-", Utilities.ByteArrayToHexString(bytes, 1, 2, "-", 2));
             Assert.Equal("010A-FF30-", Utilities.ByteArrayToHexString(bytes, "-", 2));
             Assert.Equal(bytes, Utilities.ParseHexString("01 0a FF 30"));
             Assert.Equal(bytes, Utilities.ParseHexString(new[] { "010a", "ff30" }));

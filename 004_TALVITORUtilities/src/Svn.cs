@@ -171,13 +171,15 @@ namespace TALVITOR.Utilities
         /// <returns></returns>
         public long GetCurrentRevision(string fName)
         {
-            SvnWorkingCopyClient svnWorkingClient = new SvnWorkingCopyClient();
-            SvnWorkingCopyVersion version;
-
-            if (svnWorkingClient.GetVersion(fName, out version))
+            using (SvnWorkingCopyClient svnWorkingClient = new SvnWorkingCopyClient())
             {
-                // For a mixed-revision path, End is the highest revision present.
-                return version.End;
+                SvnWorkingCopyVersion version;
+
+                if (svnWorkingClient.GetVersion(fName, out version))
+                {
+                    // For a mixed-revision path, End is the highest revision present.
+                    return version.End;
+                }
             }
 
             // A result of -1 means the version could not be read.
@@ -294,7 +296,9 @@ namespace TALVITOR.Utilities
             SvnTarget svnSource = createSvnTarget(source);
             Uri svnDestUri = createUri(destination);
 
-            // An unparseable source or destination makes this a silent no-op.
+            Assert.IsTrue(svnSource != null, "SVN: Unable to create SVN args {0}", source);
+            Assert.IsTrue(svnDestUri != null, "SVN: Unable to create SVN args {0}", destination);
+
             if (svnSource != null && svnDestUri != null)
             {
                 SvnCopyArgs CopyArgs = new SvnCopyArgs();
@@ -315,6 +319,8 @@ namespace TALVITOR.Utilities
         public void Delete(string destination, string logMsg)
         {
             Uri svnDestUri = createUri(destination);
+
+            Assert.IsTrue(svnDestUri != null, "SVN: Unable to create SVN args {0}", destination);
 
             if (svnDestUri != null)
             {

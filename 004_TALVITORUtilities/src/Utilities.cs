@@ -26,10 +26,9 @@ namespace TALVITOR.Utilities
 
         public static String GetRawString(byte[] bytes)
         {
-            // Inverse of GetRawBytes. An odd trailing byte is lost, yet BlockCopy still copies
-            // bytes.Length bytes, so odd input overruns chars and throws.
+            // Inverse of GetRawBytes. An odd trailing byte is dropped.
             char[] chars = new char[bytes.Length / sizeof(char)];
-            Buffer.BlockCopy(bytes, 0, chars, 0, bytes.Length);
+            Buffer.BlockCopy(bytes, 0, chars, 0, chars.Length * sizeof(char));
             return new String(chars);
         }
 
@@ -45,8 +44,7 @@ namespace TALVITOR.Utilities
             StringBuilder str = new StringBuilder();
             Char theChar;
 
-            // ASCII decoding turns bytes above 0x7F into '?'.
-            string strData = Encoding.ASCII.GetString(data, index, length);
+            string strData = Encoding.Default.GetString(data, index, length);
 
             for (int i = 0; i < strData.Length; i++)
             {
@@ -79,9 +77,9 @@ namespace TALVITOR.Utilities
                 // example, 0x0A becomes "0A".
                 str.Append(string.Format("{0:X}", b).PadLeft(2, chr));
 
-                // The separator follows every blockLength bytes, including after the last one. For
-                // example, blockLength 2 on 4 bytes with "-" gives "0102-0304-".
-                if (blockLength > 0 && (i + 1) % blockLength == 0)
+                // The separator follows every blockLength bytes from offset, including after the
+                // last one. For example, blockLength 2 on 4 bytes with "-" gives "0102-0304-".
+                if (blockLength > 0 && (i - offset + 1) % blockLength == 0)
                 {
                     str.Append(seperator);
                 }
@@ -110,6 +108,8 @@ namespace TALVITOR.Utilities
                 {
                     continue;
                 }
+
+                Assert.IsTrue(c <= '9' || (c >= 'a' && c <= 'f'), "invalid hex character '{0}'", c);
 
                 // [0..9]
                 val = (byte)(c - '0');
