@@ -151,6 +151,7 @@ namespace Rrb.Tests
 
             var twice = new ConfigVersion_0(config.ConfigData, new byte[] { 0, (byte)'a', 0, 1, 0, (byte)'b', 0, 1 });
             Assert.Contains("Err=0x201", Assert.Throws<Exception>(() => twice.Keys).Message);
+            Assert.Throws<Exception>(() => twice.Keys);
         }
 
         [Fact]

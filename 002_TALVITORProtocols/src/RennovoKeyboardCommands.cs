@@ -75,7 +75,7 @@ namespace TALVITOR.Protocols
             /// </summary>
             public string Name
             {
-                get { return Utilities.Utilities.GetAnsiString(Payload, 1, 18); }
+                get { return Utilities.Utilities.GetAnsiString(Payload, 1, 17); }
             }
 
             /// <summary>

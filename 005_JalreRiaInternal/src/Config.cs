@@ -82,9 +82,8 @@ namespace JalreRia.Internal
         {
             get
             {
-                // Reads 18 bytes from offset 2, while the setter writes only 17, so byte 19
-                // (KeyNumber) falls inside the read range.
-                return TALVITOR.Utilities.Utilities.GetAnsiString(ConfigData, 2, 18);
+                // Reads the 17 bytes that the setter writes, which end before KeyNumber (byte 19).
+                return TALVITOR.Utilities.Utilities.GetAnsiString(ConfigData, 2, 17);
             }
             set
             {
@@ -194,7 +193,8 @@ namespace JalreRia.Internal
                 catch
                 {
                     // Any failure while parsing, including reading past KeysData or a duplicate
-                    // id, is reported as an unprogrammed device.
+                    // id, is reported as an unprogrammed device, and no partial set is cached.
+                    _keys = null;
                     throw new Exception("Device not properly programmed. Please contact the us! [Err=0x201]");
                 }
                 return _keys;

@@ -57,22 +57,23 @@ namespace JalreRia.Internal
         #endregion
 
         /// <summary>
-        /// Any failure during the version or config read is swallowed and then reported as
-        /// NotSupportedException, so the original cause is lost.
+        /// Any failure during the version or config read is reported as NotSupportedException,
+        /// with the original cause as its inner exception.
         /// </summary>
         protected virtual void Init()
         {
             _config = null;
+            Exception cause = null;
             try
             {
                 RennovoBootCommands.GetVersion cmd = (RennovoBootCommands.GetVersion)this.ExecuteCommand<RennovoBootCommands.GetVersion>(_device, new RennovoBootCommands.GetVersion());
                 _version = cmd.Version;
                 _config = GetDeviceConfiguration();
             }
-            catch { }
+            catch (Exception e) { cause = e; }
 
             if (_config == null)
-                throw new NotSupportedException("Invalid configuration version");
+                throw new NotSupportedException("Invalid configuration version", cause);
         }
 
         protected Config GetDeviceConfiguration()
@@ -111,6 +112,8 @@ namespace JalreRia.Internal
             IxdeVexCommands.SetDeviceName response = (IxdeVexCommands.SetDeviceName)this.ExecuteCommand<IxdeVexCommands.SetDeviceName>(_device, new IxdeVexCommands.SetDeviceName(name));
             // The device echoes the name, and the echo must match the name that was requested.
             Assert.IsTrue(response.Name == name, "Wrong  device name in the response {0}", response.Name);
+            // Keeps the cached config in step, so a later call compares with the device's name.
+            this.Config.Name = name;
         }
 
         public void SetReadyLed(bool readyLedOn)
