@@ -230,6 +230,7 @@ namespace Rrb.Tests
                 rrb.Close();
 
                 Assert.Throws<DeviceNotFound>(() => new IxdeVexpublic("100000044-X999"));
+                Assert.False(Pub.KeyModifier.RightAlt.HasFlag(Pub.KeyModifier.LeftAlt));
             }
         }
     }

@@ -186,10 +186,7 @@ namespace JalreRia.Internal
             LeftGui = 0x08,
             RightControl = 0x10,
             RightShift = 0x20,
-            /// <summary>
-            /// Includes the 0x04 bit, so RightAlt also sets LeftAlt when the flags are combined.
-            /// </summary>
-            RightAlt = 0x40 + 0x04,
+            RightAlt = 0x40,
             RightGui = 0x80,
         }
 

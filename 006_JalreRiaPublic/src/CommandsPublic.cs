@@ -35,7 +35,7 @@ namespace JalreRia.Public
             /// </summary>
             RightControl = 1 << 4,
             RightShift = 1 << 5,
-            RightAlt = 68,
+            RightAlt = 1 << 6,
             RightGui = 1 << 7,
         }
 
@@ -127,7 +127,7 @@ namespace JalreRia.Public
                     ulong word1 = (ulong)(Payload[4] << 24 | Payload[3] << 16 | Payload[2] << 8 | Payload[1]);
                     ulong word2 = (ulong)(Payload[6] << 8 | Payload[5]);
 
-                    return word1 * (ulong)UInt16.MaxValue + word2;
+                    return word1 * 0x10000UL + word2;
                 }
             }
 

@@ -175,7 +175,7 @@ namespace CL.Usb
                 _triggerStatus = STATUS_CAPTURED;
             }
 
-            ulong high = _capturedTicks / UInt16.MaxValue, low = _capturedTicks % UInt16.MaxValue;
+            ulong high = _capturedTicks / 0x10000, low = _capturedTicks % 0x10000;
             return new byte[] { _triggerStatus, (byte)high, (byte)(high >> 8), (byte)(high >> 16), (byte)(high >> 24),
                 (byte)low, (byte)(low >> 8), _triggerKey };
         }
