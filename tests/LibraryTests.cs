@@ -103,12 +103,15 @@ namespace Rrb.Tests
             var key = new RennovoKeyboardCommands.SetKey(2, (byte)'A', RennovoKeyboardCommands.KeyModifier.LeftControl, RennovoKeyboardCommands.PressMode.Continuous);
             Assert.Equal(new byte[] { 2, (byte)'A', 0x03, 2 }, key.Payload);
             Assert.Equal(RennovoKeyboardCommands.KeyModifier.LeftControl, key.Modifier);
+            Assert.Equal(0x40, new RennovoKeyboardCommands.SetKey(2, (byte)'a', RennovoKeyboardCommands.KeyModifier.RightAlt, RennovoKeyboardCommands.PressMode.Continuous).Payload[2]);
 
             Assert.Throws<AssertionViolated>(() => new RennovoKeyboardCommands.SetDeviceName(new string('x', 17)));
             Assert.Equal("Desk", new RennovoKeyboardCommands.SetDeviceName("Desk").Name);
 
             Assert.Equal("100000044-F0001", new RennovoKeyboardCommands.SetSerialNumber("0001", RennovoKeyboardCommands.PriceSegment.First).Serial);
             Assert.Throws<AssertionViolated>(() => new RennovoKeyboardCommands.SetSerialNumber("001", RennovoKeyboardCommands.PriceSegment.First));
+            Assert.True(RennovoKeyboardCommands.SetSerialNumber.ParseAsciiSerial("100000044-B0001", out var segment));
+            Assert.Equal(RennovoKeyboardCommands.PriceSegment.Business, segment);
 
             var frame = new byte[] { 4, 26, 1, 0, (byte)'B', (byte)'K', (byte)'b', (byte)'d' }.Concat(new byte[14]).Concat(new byte[] { 2, 0xAA, 0xBB, 0xCC }).ToArray();
             var config = new RennovoKeyboardCommands.GetDeviceConfig();

@@ -29,7 +29,7 @@ namespace TALVITOR.Protocols
             LeftGui = 0x08,
             RightControl = 0x10,
             RightShift = 0x20,
-            RightAlt = 0x44,
+            RightAlt = 0x40,
             RightGui = 0x80
         }
 
@@ -268,9 +268,10 @@ namespace TALVITOR.Protocols
                 string[] split = serial.Split('-');
                 if (split.Length != 2) return false;
                 if (split[0] != BaseSerialnumber) return false;
-                if (split[1].Length != 4) return false;
-                PriceSegment p = PriceSegment.Economy;
-                if (!Enum.TryParse(split[1][3].ToString(), out p)) return false;
+                // The suffix is the segment letter and the 4 digits that the constructor joins.
+                if (split[1].Length != 5) return false;
+                PriceSegment p = (PriceSegment)split[1][0];
+                if (!Enum.IsDefined(typeof(PriceSegment), p)) return false;
                 priceSegment = p;
                 return true;
             }
