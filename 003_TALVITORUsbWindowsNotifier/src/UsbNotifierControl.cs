@@ -22,6 +22,19 @@ namespace TALVITOR.UsbWindowsNotifier
             // constructed.
             RegisterForDeviceNotifications(this.Handle);
         }
+
+        /// <summary>
+        /// Ends the device notifications that the constructor registered.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (_notificationHandle != IntPtr.Zero)
+            {
+                UsbHidNative.UnregisterDeviceNotification(_notificationHandle);
+                _notificationHandle = IntPtr.Zero;
+            }
+            base.Dispose(disposing);
+        }
         #endregion
 
         #region Private methods

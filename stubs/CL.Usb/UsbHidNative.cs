@@ -1,8 +1,10 @@
 // Stand-in for the maker's Windows native declarations (hid.dll, user32.dll), which can't be had:
 // managed members with the same names, and no Windows DLL. RegisterDeviceNotification watches the
 // RRB_DEVICES folder and sends the registered window WM_DEVICECHANGE, on its UI thread, when a
-// device file appears (DBT_DEVICEARRIVAL) or goes away (DBT_DEVICEREMOVECOMPLETE).
+// device file appears (DBT_DEVICEARRIVAL) or goes away (DBT_DEVICEREMOVECOMPLETE), until
+// UnregisterDeviceNotification.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -57,6 +59,7 @@ namespace CL.Usb.WindowsNativeImpl
         }
 
         static int _registrations;
+        static readonly Dictionary<IntPtr, Timer> _polls = new Dictionary<IntPtr, Timer>();
 
         public static IntPtr RegisterDeviceNotification(IntPtr recipient, IntPtr notificationFilter, int flags)
         {
@@ -79,7 +82,21 @@ namespace CL.Usb.WindowsNativeImpl
                 known = now;
             }, null, POLL_MS, POLL_MS);
 
-            return new IntPtr(Interlocked.Increment(ref _registrations));
+            IntPtr handle = new IntPtr(Interlocked.Increment(ref _registrations));
+            lock (_polls) _polls[handle] = poll;
+            return handle;
+        }
+
+        public static bool UnregisterDeviceNotification(IntPtr handle)
+        {
+            Timer poll;
+            lock (_polls)
+            {
+                if (!_polls.TryGetValue(handle, out poll)) return false;
+                _polls.Remove(handle);
+            }
+            poll.Dispose();
+            return true;
         }
 
         /// <summary>
