@@ -182,12 +182,13 @@ namespace Rrb.Tests
         }
 
         /// <summary>
-        /// Starts the longest run, interrupts it once it has started, and returns the log at its end.
+        /// Starts the longest run, interrupts it once its thread runs it, and returns the log at its end.
         /// </summary>
         static string[] InterruptLongRun(App app, string button, Action interrupt)
         {
+            var status = typeof(ixdeVex.ixdeVex).GetField("_benchmarkStatus", BindingFlags.Instance | BindingFlags.NonPublic);
             app.Do(() => app.Control<NumericUpDown>("_benchmarkRepetitions").Value = 9999);
-            RunBenchmark(app, button, log => log.Length > 0, true);
+            RunBenchmark(app, button, log => status.GetValue(app.Form).ToString() == "Running", true);
             app.Do(interrupt);
             app.WaitFor(() => Ended(app.Log), "the benchmark's end");
             return app.Log;
