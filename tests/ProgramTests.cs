@@ -294,7 +294,7 @@ namespace Rrb.Tests
                         if (ext == ".csv")
                         {
                             Assert.Equal("Ping response time (ms)", lines[0]);
-                            Assert.Equal(10, lines.Skip(1).Count(l => double.TryParse(l, NumberStyles.Float, CultureInfo.InvariantCulture, out _)));
+                            Assert.Equal(10, lines.Skip(1).Count(l => double.TryParse(l, out _)));
                         }
                         else
                         {
