@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using CL.Communication.Link;
 using TALVITOR.Utilities;
@@ -96,9 +97,6 @@ namespace TALVITOR.Protocols
             var inst = typeof(cmdType).GetConstructor(new Type[]{});
             var cmd = inst.Invoke(new object[] { }) as GenericCommand;
 
-            // Assign command code
-            var command = cmd.Command;
-
             // Unpack bytes received
             cmd.Unpack(buffIn);
 
@@ -177,7 +175,7 @@ namespace TALVITOR.Protocols
                     return null;
 
                 // Remove report byte
-                bufferIn = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(bufferIn, 1));
+                bufferIn = bufferIn.Skip(1).ToArray();
 
                 // Create command instance
                 var inst = typeof(cmdType).GetConstructor(new Type[]{});

@@ -50,28 +50,12 @@ namespace TALVITOR.Protocols
 
         #region Public Properties
 
-        public byte[] Payload
-
-        {
-
-            get => _payload;
-
-            internal set => _payload = value;
-
-        }
+        public byte[] Payload { get => _payload; internal set => _payload = value; }
 
         /// <summary>
         /// Command id, must implement a defined command identifier.
         /// </summary>
-        public byte Command
-
-        {
-
-            get => _command;
-
-            internal set => _command = value;
-
-        }
+        public byte Command { get => _command; internal set => _command = value; }
 
         /// <summary>
         /// Command response

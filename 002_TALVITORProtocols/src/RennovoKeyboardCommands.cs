@@ -119,7 +119,7 @@ namespace TALVITOR.Protocols
             {
                 Command = (byte)Commands.GetDeviceConfig;
                 Payload = new byte[0];
-                Length = HEADER_LEN + (Int32)Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -164,7 +164,7 @@ namespace TALVITOR.Protocols
                 // Prepare command payload
                 Payload = new byte[4] { id, key, (byte)modifier, (byte)mode };
                 // Set command length
-                Length = HEADER_LEN + (Int32)Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 // Init ack to default, will be replaced with received NACK value
                 Ack = GenericCommand.ACK;
             }
@@ -213,7 +213,7 @@ namespace TALVITOR.Protocols
                 Payload = new byte[1 + name.Length];
                 Payload[0] = ((byte)name.Length);
                 Array.Copy(Encoding.ASCII.GetBytes(name), 0, Payload, 1, name.Length);
-                Length = HEADER_LEN + (Int32)Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
 
                 // Init ack to default, will be replaced with received NACK value
                 Ack = GenericCommand.ACK;
@@ -231,7 +231,7 @@ namespace TALVITOR.Protocols
             {
                 Command = (byte)Commands.PingPong;
                 Payload = new byte[0];
-                Length = HEADER_LEN + (Int32)Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -305,7 +305,7 @@ namespace TALVITOR.Protocols
                 Array.Copy(_magic, Payload, _magic.Length);
                 Array.Copy(serialBytes, 0, Payload, _magic.Length, serialBytes.Length);
 
-                Length = HEADER_LEN + (Int32)Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
 
                 Ack = GenericCommand.ACK;
             }
