@@ -25,11 +25,9 @@ namespace TALVITOR.Utilities
                     {
                         if (null == _inst)
                         {
-                            ConstructorInfo ctor = null;
-
                             // Only non-public parameterless constructors are found, so T cannot be
                             // created publicly outside this getter.
-                            ctor = typeof(T).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[0], null);
+                            ConstructorInfo ctor = typeof(T).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[0], null);
                             // Internal constructors are rejected as well, so only private or
                             // protected ones are accepted.
                             Assert.IsFalse<NotSupportedException>(ctor == null || ctor.IsAssembly, "For a Singleton Instance a Private or Protected constructor is required ['{0}']", typeof(T).Name);

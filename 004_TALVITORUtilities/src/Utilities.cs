@@ -68,14 +68,13 @@ namespace TALVITOR.Utilities
         public static String ByteArrayToHexString(byte[] bArray, int offset, int length, String seperator, int blockLength = 1)
         {
             StringBuilder str = new StringBuilder();
-            char chr = "0".ToCharArray()[0];
 
             for (int i = offset; i < offset + length; i++)
             {
                 byte b = bArray[i];
                 // {0:X} gives one digit for values below 0x10, so it is padded with zeros. For
                 // example, 0x0A becomes "0A".
-                str.Append(string.Format("{0:X}", b).PadLeft(2, chr));
+                str.Append(string.Format("{0:X}", b).PadLeft(2, '0'));
 
                 // The separator follows every blockLength bytes from offset, including after the
                 // last one. For example, blockLength 2 on 4 bytes with "-" gives "0102-0304-".
@@ -85,8 +84,7 @@ namespace TALVITOR.Utilities
                 }
             }
 
-            String ret = str.ToString();
-            return ret;
+            return str.ToString();
         }
 
         private static void _ParseHexString(string hexData_, List<byte> parsedBytes_)
