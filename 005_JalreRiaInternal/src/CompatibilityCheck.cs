@@ -43,7 +43,6 @@ namespace JalreRia.Internal
                 return null;
 
             Config cfg = rrb.Config;
-            Config newCfg = null;
             int minCfgVersion = -1;
 
             try
@@ -62,7 +61,7 @@ namespace JalreRia.Internal
             if (cfg.Version == minCfgVersion)
                 return cfg;
 
-            return newCfg;
+            return null;
         }
 
 

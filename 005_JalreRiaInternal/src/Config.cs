@@ -169,7 +169,7 @@ namespace JalreRia.Internal
 
                     // Each entry uses 4 bytes, so KeyNumber 3 reads bytes 0-11. i counts entries,
                     // and d advances by the payload length.
-                    for (int i = 0, d = 0; d < (int)(KeyNumber*4); i++)
+                    for (int i = 0, d = 0; d < KeyNumber * IxdeVexCommands.SetKey.SIZE; i++)
                     {
                         IxdeVexCommands.SetKey k = new IxdeVexCommands.SetKey(KeysData[d], KeysData[d + 1], (IxdeVexCommands.KeyModifier)KeysData[d + 2], (IxdeVexCommands.PressMode)KeysData[d + 3]);
                         // 0xff marks an unprogrammed slot; it becomes a key with the loop index as
@@ -177,7 +177,7 @@ namespace JalreRia.Internal
                         if (k.Id == 0xff)
                         {
                             // Create a default key which leaves the input as keyboard input 
-                            k = new IxdeVexCommands.SetKey((byte)i, (byte)63, IxdeVexCommands.KeyModifier.None, IxdeVexCommands.PressMode.onDown);
+                            k = new IxdeVexCommands.SetKey((byte)i, 63, IxdeVexCommands.KeyModifier.None, IxdeVexCommands.PressMode.onDown);
                         }
                         string keyId = ""; 
                         // Keys with ids 0 and 1 get fixed names; every other id gets "Input n".

@@ -22,7 +22,7 @@ namespace JalreRia.Internal
             {
                 Command = (byte)Commands.GetDeviceConfig;
                 Payload = new byte[] { };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -33,7 +33,7 @@ namespace JalreRia.Internal
             {
                 Command = (byte)Commands.GetKeysMap;
                 Payload = new byte[] { };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -68,9 +68,9 @@ namespace JalreRia.Internal
                 Command = (byte)Commands.SetKey;
                               
                 // Upper case letters are sent with the left shift modifier.
-                if ((char)key >= 'A' && (char)key <= 'Z') modifier |= KeyModifier.LeftShift;
+                if (key >= 'A' && key <= 'Z') modifier |= KeyModifier.LeftShift;
                 Payload = new byte[] { id, key, (byte)modifier, (byte)mode };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -96,7 +96,7 @@ namespace JalreRia.Internal
                 Payload = new byte[1 + name.Length];
                 Payload[0] = (byte)name.Length;
                 Array.Copy(Encoding.ASCII.GetBytes(name), 0, Payload, 1, name.Length);
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -107,7 +107,7 @@ namespace JalreRia.Internal
             {
                 Command = (byte)Commands.PingPong;
                 Payload = new byte[] { };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -119,7 +119,7 @@ namespace JalreRia.Internal
             {
                 Command = (byte)Commands.DisableBenchmarkTrigger;
                 Payload = new byte[] { };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -137,7 +137,7 @@ namespace JalreRia.Internal
                 // The input id is sent before the trigger id, the reverse of the parameter order;
                 // KeyId reads the input id.
                 Payload = new byte[] { inputKeyId, triggerKeyId };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
             public byte KeyId { get { return Payload[0]; } }
@@ -154,7 +154,7 @@ namespace JalreRia.Internal
             {
                 Command = (byte)Commands.SetLed;
                 Payload = new byte[] { readyLedOn ? (byte)1 : (byte)0 };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
             public bool ReadyLedOn { get { return Payload[0] == 1; } }

@@ -118,8 +118,7 @@ namespace JalreRia.Internal
 
         public void SetReadyLed(bool readyLedOn)
         {
-            IxdeVexCommands.SetLed response = (IxdeVexCommands.SetLed)this.ExecuteCommand<IxdeVexCommands.SetLed>(_device, 
-                new IxdeVexCommands.SetLed(readyLedOn));
+            this.ExecuteCommand<IxdeVexCommands.SetLed>(_device, new IxdeVexCommands.SetLed(readyLedOn));
         }
 
         public void Reboot()

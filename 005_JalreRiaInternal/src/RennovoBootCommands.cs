@@ -47,10 +47,10 @@ namespace JalreRia.Internal
             public ImageVersion Version { get { return new ImageVersion(Payload[0],Payload[1],(Payload[3]<<8)+Payload[2]); } }
             public GetVersion()
             {
-                Command = (byte)0;
+                Command = (byte)Commands.GetVersion;
                 Payload = new byte[] { };
                 // The length is 4 header bytes plus the payload.
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
@@ -58,9 +58,9 @@ namespace JalreRia.Internal
         {
             public Reset()
             {
-                Command = (byte)0x05;
+                Command = (byte)Commands.Reset;
                 Payload = new byte[] { };
-                Length = (short)(4 + Payload.Length);
+                Length = HEADER_LEN + Payload.Length;
                 Ack = ACK;
             }
         }
