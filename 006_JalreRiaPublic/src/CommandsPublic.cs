@@ -87,7 +87,7 @@ namespace JalreRia.Public
 
                 // The length is 4 bytes plus the payload, so a two-byte payload gives 6 and an
                 // empty one gives 4.
-                Length = 4 + Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -101,7 +101,7 @@ namespace JalreRia.Public
                 Command = (int)Commands.ExtTriggerArm;
                 Payload = new byte[] { };
 
-                Length = 4 + Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -172,7 +172,7 @@ namespace JalreRia.Public
                 Command = (int)Commands.ExtTriggerGetStatus;
                 Payload = new byte[] { };
 
-                Length = 4 + Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -193,7 +193,7 @@ namespace JalreRia.Public
 
                 Payload = new byte[] { (byte)dir, (byte)p };
 
-                Length = 4 + Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -206,7 +206,7 @@ namespace JalreRia.Public
                 Command = (int)Commands.StoreCurrentConfig;
                 Payload = new byte[] { };
 
-                Length = 4 + Payload.Length;
+                Length = HEADER_LEN + Payload.Length;
                 Ack = GenericCommand.ACK;
             }
         }
@@ -281,7 +281,7 @@ namespace JalreRia.Public
             {
                 try
                 {
-                    dev.Send(cmd, (byte)0);
+                    dev.Send(cmd, 0);
                 }
                 catch (UsbWriteException e) // forcibly replug the device
                 {
@@ -346,9 +346,9 @@ namespace JalreRia.Public
             while (true)
             {
                 status = GetTriggerStatus();
-                if ((IxdeVexCommands.ExtTriggerStatus)status.Status == IxdeVexCommands.ExtTriggerStatus.Captured)
+                if (status.Status == IxdeVexCommands.ExtTriggerStatus.Captured)
                     return status;
-                else if ((IxdeVexCommands.ExtTriggerStatus)status.Status == IxdeVexCommands.ExtTriggerStatus.Off)
+                else if (status.Status == IxdeVexCommands.ExtTriggerStatus.Off)
                     return null;
 
                 System.Threading.Thread.Sleep(50);
