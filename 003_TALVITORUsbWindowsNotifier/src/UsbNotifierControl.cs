@@ -135,8 +135,6 @@ namespace TALVITOR.UsbWindowsNotifier
             string path,
             Message m)
         {
-            // Messages whose header carries any other device type never match, whatever the path.
-            int DBT_DEVTYP_DEVICEINTERFACE = 5;
             int SizeOfDevBroadcastDeviceInterface = 32;
 
             var deviceInterface = new UsbHidNative.DEV_BROADCAST_DEVICEINTERFACE_1();
@@ -146,12 +144,13 @@ namespace TALVITOR.UsbWindowsNotifier
             // message is treated as a device interface broadcast.
             Marshal.PtrToStructure(m.LParam, devType);
 
-            if (devType.dbch_devicetype == DBT_DEVTYP_DEVICEINTERFACE)
+            // Messages whose header carries any other device type never match, whatever the path.
+            if (devType.dbch_devicetype == UsbHidNative.DBT_DEVTYP_DEVICEINTERFACE)
             {
                 // The header size counts the fixed 32-byte part plus the UTF-16 name, two bytes
                 // per char; e.g. dbch_size 112 gives (112 - 32) / 2 = 40 chars, which may include
                 // the terminator.
-                var strSize = Convert.ToInt32((devType.dbch_size - SizeOfDevBroadcastDeviceInterface) / 2);
+                var strSize = (devType.dbch_size - SizeOfDevBroadcastDeviceInterface) / 2;
                 // One extra char keeps the array at least as large as the name read from the
                 // message.
                 deviceInterface.dbcc_name = new char[strSize + 1];
