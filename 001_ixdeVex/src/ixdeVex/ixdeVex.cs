@@ -457,13 +457,12 @@ namespace ixdeVex
         {
             Keys k = GetPcKeyRapresentation(key);
 
-            // Compares the Control bit (0x00020000) and the Alt bit (0x00040000) of both values
-            // and then the low 16 bits, the key code, so Shift and the other modifier bits are
-            // ignored. For example Ctrl+A matches a key stored as 'A' with the CTRL modifier, but
-            // plain A does not.
-            return (((UInt32)k & 0x00040000) == ((UInt32)a & 0x00040000))
-                && (((UInt32)k & 0x00020000) == ((UInt32)a & 0x00020000))
-                && ((UInt16)a == (UInt16)k);
+            // Compares the Alt and Control bits of both values and then the key code, so Shift and
+            // the other modifier bits are ignored. For example Ctrl+A matches a key stored as 'A'
+            // with the CTRL modifier, but plain A does not.
+            return ((k & Keys.Alt) == (a & Keys.Alt))
+                && ((k & Keys.Control) == (a & Keys.Control))
+                && ((a & Keys.KeyCode) == (k & Keys.KeyCode));
         }
 
 
@@ -526,15 +525,11 @@ namespace ixdeVex
 
             try
             {
-                var conf = _devInterface.Config;
-                
                 _setName.Text = _devInterface.Config.Name;
                 _readyLedCb.Checked = _devInterface.Config.ReadyLedOn;
                 
                 foreach (var k in _devInterface.Config.Keys)
                 {
-                    var row = new DataGridViewRow();
-
                     // First() throws when the device reports a modifier missing from
                     // _modifiersActives; the general catch below then reports Err=0x101.
                     var modName = _modifiersActives.Where(x => x.Value == k.Value.Modifier).First().Key;
@@ -630,11 +625,10 @@ namespace ixdeVex
             try
             {
                 // The name and LED are sent first and only then made permanent by
-                // StoreCurrentConfig, reached through a cast to IxdeVexpublic; if an earlier call
-                // throws, the store call is skipped.
+                // StoreCurrentConfig; if an earlier call throws, the store call is skipped.
                 _devInterface.SetName(name);
                 _devInterface.SetReadyLed(led);
-                ((JalreRia.Public.IxdeVexpublic)_devInterface).StoreCurrentConfig();
+                _devInterface.StoreCurrentConfig();
 
                 UpdateFormStatus(Strings.SUCCESS, COLOR_PASS);
             }
@@ -765,8 +759,6 @@ namespace ixdeVex
 
         private void __OnMainDeactivated(object sender, EventArgs e)
         {
-            bool focusLost = true;
-
             if (_benchmarkStatus == BenchmarkStatus.Running)
             {
                 // A ping benchmark does not depend on key presses reaching this window, so only
@@ -908,10 +900,10 @@ namespace ixdeVex
                 {
                     if (bType == BenchmarkType.Ping)
                     {
-                        _devInterface.PingPong(cmd as JalreRia.Internal.IxdeVexCommands.PingPong);
+                        _devInterface.PingPong(cmd);
                         BenchmarkCallback(BenchmarkResponse.Pong);
                     }
-                    else _devInterface.ArmBenchmark(cmd as JalreRia.Internal.IxdeVexCommands.ArmBenchmarkTrigger);
+                    else _devInterface.ArmBenchmark(cmd);
                 }
                 catch( AssertionViolated )
                 {
