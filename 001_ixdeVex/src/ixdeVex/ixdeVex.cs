@@ -307,7 +307,7 @@ namespace ixdeVex
         private void UpdateUserInputsStatus(UserInputsAccess input)
         {
             bool showBenchTab = false;
-            bool settingsAccess = false;
+            bool showSensorTab = false;
             bool globalChange = false;
 
             // Only Enabled turns all controls on. Disabled and DeviceRemoved turn controls off
@@ -326,7 +326,7 @@ namespace ixdeVex
             else if (dType == PriceSegment.First)
             {
                 showBenchTab = (input != UserInputsAccess.DeviceRemoved);
-                settingsAccess = (input != UserInputsAccess.DeviceRemoved);
+                showSensorTab = (input != UserInputsAccess.DeviceRemoved);
             }
             
             if (showBenchTab)
@@ -335,7 +335,7 @@ namespace ixdeVex
             }
             else _tabControl.TabPages.Remove(_benchmarkTab);
 
-            if (settingsAccess)
+            if (showSensorTab)
             {
                 if (!_tabControl.TabPages.Contains(_sensorTab)) _tabControl.TabPages.Add(_sensorTab);
             }
