@@ -29,7 +29,7 @@ namespace ixdeVex
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ixdeVex));
-            this.statusStrip1 = new System.Windows.Forms.StatusStrip();
+            this._statusStrip = new System.Windows.Forms.StatusStrip();
             this._serialLabel = new System.Windows.Forms.ToolStripStatusLabel();
             this._statusLabel = new System.Windows.Forms.ToolStripStatusLabel();
             this._statusProgressBar = new System.Windows.Forms.ToolStripProgressBar();
@@ -43,14 +43,14 @@ namespace ixdeVex
             this._selectDeviceMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this._helpMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this._statusSeparator = new System.Windows.Forms.Panel();
             this._tabControl = new System.Windows.Forms.TabControl();
             this._settingsTab = new System.Windows.Forms.TabPage();
             this._readyLedCb = new System.Windows.Forms.CheckBox();
             this._separator = new System.Windows.Forms.Panel();
             this._storeButton = new System.Windows.Forms.Button();
             this._setName = new System.Windows.Forms.TextBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this._deviceNameLabel = new System.Windows.Forms.Label();
             this._keysDataGrid = new System.Windows.Forms.DataGridView();
             this._colId = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this._colName = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -60,15 +60,15 @@ namespace ixdeVex
             this._benchmarkAbortButton = new System.Windows.Forms.Button();
             this._selectBenchLogLocation = new System.Windows.Forms.Button();
             this._benchmarkLogLocation = new System.Windows.Forms.TextBox();
-            this.label2 = new System.Windows.Forms.Label();
+            this._repetitionsLabel = new System.Windows.Forms.Label();
             this._benchmarkLogToFile = new System.Windows.Forms.CheckBox();
             this._benchmarkRepetitions = new System.Windows.Forms.NumericUpDown();
-            this.button2 = new System.Windows.Forms.Button();
+            this._benchmarkClearButton = new System.Windows.Forms.Button();
             this._benchLog = new System.Windows.Forms.ListBox();
             this._pingButton = new System.Windows.Forms.Button();
             this._sensorTab = new System.Windows.Forms.TabPage();
             this._logo = new System.Windows.Forms.PictureBox();
-            this.statusStrip1.SuspendLayout();
+            this._statusStrip.SuspendLayout();
             this._menuStrip.SuspendLayout();
             this._tabControl.SuspendLayout();
             this._settingsTab.SuspendLayout();
@@ -78,21 +78,21 @@ namespace ixdeVex
             ((System.ComponentModel.ISupportInitialize)(this._logo)).BeginInit();
             this.SuspendLayout();
             // 
-            // statusStrip1
+            // _statusStrip
             // 
-            this.statusStrip1.BackColor = System.Drawing.Color.White;
-            this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this._statusStrip.BackColor = System.Drawing.Color.White;
+            this._statusStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this._serialLabel,
             this._statusLabel,
             this._statusProgressBar,
             this._statusFiller,
             this._statusVersionLabel});
-            this.statusStrip1.Location = new System.Drawing.Point(0, 538);
-            this.statusStrip1.Name = "statusStrip1";
-            this.statusStrip1.Size = new System.Drawing.Size(750, 24);
-            this.statusStrip1.SizingGrip = false;
-            this.statusStrip1.TabIndex = 15;
-            this.statusStrip1.Text = "_statusStrip";
+            this._statusStrip.Location = new System.Drawing.Point(0, 538);
+            this._statusStrip.Name = "_statusStrip";
+            this._statusStrip.Size = new System.Drawing.Size(750, 24);
+            this._statusStrip.SizingGrip = false;
+            this._statusStrip.TabIndex = 15;
+            this._statusStrip.Text = "_statusStrip";
             // 
             // _serialLabel
             // 
@@ -194,15 +194,15 @@ namespace ixdeVex
             this.aboutToolStripMenuItem.Text = "About";
             this.aboutToolStripMenuItem.Click += new System.EventHandler(this.__OnMenuClick_About);
             // 
-            // panel1
+            // _statusSeparator
             // 
-            this.panel1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            this._statusSeparator.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.panel1.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(84)))), ((int)(((byte)(173)))), ((int)(((byte)(59)))));
-            this.panel1.Location = new System.Drawing.Point(0, 535);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(751, 2);
-            this.panel1.TabIndex = 24;
+            this._statusSeparator.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(84)))), ((int)(((byte)(173)))), ((int)(((byte)(59)))));
+            this._statusSeparator.Location = new System.Drawing.Point(0, 535);
+            this._statusSeparator.Name = "_statusSeparator";
+            this._statusSeparator.Size = new System.Drawing.Size(751, 2);
+            this._statusSeparator.TabIndex = 24;
             // 
             // _tabControl
             // 
@@ -224,7 +224,7 @@ namespace ixdeVex
             this._settingsTab.Controls.Add(this._separator);
             this._settingsTab.Controls.Add(this._storeButton);
             this._settingsTab.Controls.Add(this._setName);
-            this._settingsTab.Controls.Add(this.label1);
+            this._settingsTab.Controls.Add(this._deviceNameLabel);
             this._settingsTab.Controls.Add(this._keysDataGrid);
             this._settingsTab.Location = new System.Drawing.Point(4, 22);
             this._settingsTab.Name = "_settingsTab";
@@ -278,14 +278,14 @@ namespace ixdeVex
             this._setName.TabIndex = 26;
             this._setName.Text = "rennovo-RBB";
             // 
-            // label1
+            // _deviceNameLabel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(10, 14);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(70, 13);
-            this.label1.TabIndex = 25;
-            this.label1.Text = "Device name";
+            this._deviceNameLabel.AutoSize = true;
+            this._deviceNameLabel.Location = new System.Drawing.Point(10, 14);
+            this._deviceNameLabel.Name = "_deviceNameLabel";
+            this._deviceNameLabel.Size = new System.Drawing.Size(70, 13);
+            this._deviceNameLabel.TabIndex = 25;
+            this._deviceNameLabel.Text = "Device name";
             // 
             // _keysDataGrid
             // 
@@ -341,10 +341,10 @@ namespace ixdeVex
             this._benchmarkTab.Controls.Add(this._benchmarkAbortButton);
             this._benchmarkTab.Controls.Add(this._selectBenchLogLocation);
             this._benchmarkTab.Controls.Add(this._benchmarkLogLocation);
-            this._benchmarkTab.Controls.Add(this.label2);
+            this._benchmarkTab.Controls.Add(this._repetitionsLabel);
             this._benchmarkTab.Controls.Add(this._benchmarkLogToFile);
             this._benchmarkTab.Controls.Add(this._benchmarkRepetitions);
-            this._benchmarkTab.Controls.Add(this.button2);
+            this._benchmarkTab.Controls.Add(this._benchmarkClearButton);
             this._benchmarkTab.Controls.Add(this._benchLog);
             this._benchmarkTab.Controls.Add(this._pingButton);
             this._benchmarkTab.Location = new System.Drawing.Point(4, 22);
@@ -401,14 +401,14 @@ namespace ixdeVex
             this._benchmarkLogLocation.Size = new System.Drawing.Size(189, 20);
             this._benchmarkLogLocation.TabIndex = 6;
             // 
-            // label2
+            // _repetitionsLabel
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(162, 32);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(60, 13);
-            this.label2.TabIndex = 5;
-            this.label2.Text = "Repetitions";
+            this._repetitionsLabel.AutoSize = true;
+            this._repetitionsLabel.Location = new System.Drawing.Point(162, 32);
+            this._repetitionsLabel.Name = "_repetitionsLabel";
+            this._repetitionsLabel.Size = new System.Drawing.Size(60, 13);
+            this._repetitionsLabel.TabIndex = 5;
+            this._repetitionsLabel.Text = "Repetitions";
             // 
             // _benchmarkLogToFile
             // 
@@ -442,16 +442,16 @@ namespace ixdeVex
             0,
             0});
             // 
-            // button2
+            // _benchmarkClearButton
             // 
-            this.button2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.button2.Location = new System.Drawing.Point(668, 26);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(44, 23);
-            this.button2.TabIndex = 2;
-            this.button2.Text = "Clear";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.__OnClearBenchmarkClick);
+            this._benchmarkClearButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this._benchmarkClearButton.Location = new System.Drawing.Point(668, 26);
+            this._benchmarkClearButton.Name = "_benchmarkClearButton";
+            this._benchmarkClearButton.Size = new System.Drawing.Size(44, 23);
+            this._benchmarkClearButton.TabIndex = 2;
+            this._benchmarkClearButton.Text = "Clear";
+            this._benchmarkClearButton.UseVisualStyleBackColor = true;
+            this._benchmarkClearButton.Click += new System.EventHandler(this.__OnClearBenchmarkClick);
             // 
             // _benchLog
             // 
@@ -505,8 +505,8 @@ namespace ixdeVex
             this.ClientSize = new System.Drawing.Size(750, 562);
             this.Controls.Add(this._tabControl);
             this.Controls.Add(this._logo);
-            this.Controls.Add(this.panel1);
-            this.Controls.Add(this.statusStrip1);
+            this.Controls.Add(this._statusSeparator);
+            this.Controls.Add(this._statusStrip);
             this.Controls.Add(this._menuStrip);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MinimumSize = new System.Drawing.Size(670, 440);
@@ -514,8 +514,8 @@ namespace ixdeVex
             this.Text = "rennovo-RRB Tool";
             this.Deactivate += new System.EventHandler(this.__OnMainDeactivated);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.__OnMainClosing);
-            this.statusStrip1.ResumeLayout(false);
-            this.statusStrip1.PerformLayout();
+            this._statusStrip.ResumeLayout(false);
+            this._statusStrip.PerformLayout();
             this._menuStrip.ResumeLayout(false);
             this._menuStrip.PerformLayout();
             this._tabControl.ResumeLayout(false);
@@ -533,21 +533,21 @@ namespace ixdeVex
 
         #endregion
 
-        private System.Windows.Forms.StatusStrip statusStrip1;
+        private System.Windows.Forms.StatusStrip _statusStrip;
         private System.Windows.Forms.ToolStripStatusLabel _serialLabel;
         private System.Windows.Forms.MenuStrip _menuStrip;
         private System.Windows.Forms.ToolStripMenuItem _fileMenuItem;
         private System.Windows.Forms.ToolStripMenuItem _selectDeviceMenuItem;
         private System.Windows.Forms.ToolStripMenuItem importToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem exportToolStripMenuItem;
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel _statusSeparator;
         private System.Windows.Forms.ToolStripStatusLabel _statusLabel;
         private System.Windows.Forms.PictureBox _logo;
         private System.Windows.Forms.TabPage _settingsTab;
         private System.Windows.Forms.Panel _separator;
         private System.Windows.Forms.Button _storeButton;
         private System.Windows.Forms.TextBox _setName;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label _deviceNameLabel;
         private System.Windows.Forms.DataGridView _keysDataGrid;
         private System.Windows.Forms.TabPage _benchmarkTab;
         private System.Windows.Forms.TabControl _tabControl;
@@ -557,8 +557,8 @@ namespace ixdeVex
         private System.Windows.Forms.DataGridViewTextBoxColumn _colKey;
         private System.Windows.Forms.Button _pingButton;
         private System.Windows.Forms.ListBox _benchLog;
-        private System.Windows.Forms.Button button2;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Button _benchmarkClearButton;
+        private System.Windows.Forms.Label _repetitionsLabel;
         private System.Windows.Forms.CheckBox _benchmarkLogToFile;
         private System.Windows.Forms.NumericUpDown _benchmarkRepetitions;
         private System.Windows.Forms.Button _selectBenchLogLocation;

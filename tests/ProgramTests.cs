@@ -210,7 +210,7 @@ namespace Rrb.Tests
                 Assert.Equal(10, app.Log.Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^00\d\d Ping: \d\d\.\d\d ms$")));
                 Assert.Equal("Success", app.Status);
 
-                app.Click("button2");
+                app.Click("_benchmarkClearButton");
                 Assert.Empty(app.Log);
             }
         }
@@ -281,7 +281,7 @@ namespace Rrb.Tests
                     {
                         string file = Path.Combine(bus.Folder, "..", Path.GetFileName(bus.Folder) + ext);
                         app.Call("SetBenchmarkLocation", file);
-                        app.Click("button2");
+                        app.Click("_benchmarkClearButton");
                         RunBenchmark(app, "_pingButton", log => log.Contains("Done!") || log.Any(l => l.StartsWith("Invalid log")));
 
                         if (ext == ".txt")
